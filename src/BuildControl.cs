@@ -23,7 +23,7 @@ public class BuildControl {
 		DefValueArray definition_array = DefValueParser.Get(definition, true, null, null);
 		// Every other path is built by concatenation onto this, so it must end in a separator; the
 		// same prefix is swapped for the output path when copying.
-		working_dir = Path.GetDirectoryName(definition_array.File) + '\\';
+		working_dir = Path.GetDirectoryName(definition_array.File) + Path.DirectorySeparatorChar;
 		src = working_dir + definition_array.GetString("src", "");
 		files_src = working_dir + definition_array.GetString("files_src", "");
 

@@ -26,7 +26,7 @@ internal class Program {
 				Comparer.Compare(args[1], args[2], args[3]);
 				return;
 			}
-			if (args[0] == "append" && args.Length > 3) {
+			if (args[0] == "append" && args.Length > 2) {
 				SheetConverter.AppendFromXLSX(args);
 				return;
 			}

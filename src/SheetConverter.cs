@@ -29,14 +29,14 @@ public static class SheetConverter {
 	/// </summary>
 	public static void ConertFromXLSX(string[] args, string result) {
 		XSSFWorkbook xlsx = new XSSFWorkbook(args[1]);
-		string path = Path.GetDirectoryName(args[1]) + '\\';
+		string path = Path.GetDirectoryName(args[1]) + Path.DirectorySeparatorChar;
 		for (int i = 2; i < args.Length; i++) {
 			CreateFile(xlsx, i, path, args[i]);
 		}
 	}
 	public static void AppendFromXLSX(string[] args) {
 		XSSFWorkbook xlsx = new XSSFWorkbook(args[1]);
-		string path = Path.GetDirectoryName(args[1]) + '\\';
+		string path = Path.GetDirectoryName(args[1]) + Path.DirectorySeparatorChar;
 		// The en file in the sheet's folder gives the key order used to place appended lines.
 		DefValueArray en = DefValueParser.Get(path + "en", true, null, null);
 		for (int i = 2; i < args.Length; i++) {
