@@ -99,8 +99,8 @@ public static class SheetConverter {
 	}
 	/// <summary>
 	/// Returns the line unchanged unless it is exactly key=value;, and null when no translation
-	/// differs from the English, so that entry is left out. Replace swaps every occurrence of the
-	/// English text in the line, key included.
+	/// differs from the English, so that entry is left out. Only the value is swapped; the key
+	/// stays.
 	/// </summary>
 	private static string ReplaceLine(DefValueArray definition, string line) {
 		string[] key_value = line.Split('=');
@@ -112,7 +112,7 @@ public static class SheetConverter {
 		if (key_value[0] == key_value[1]) {
 			return null;
 		}
-		return line.Replace(key_value[1], key_value[0]);
+		return line.Remove(line.IndexOf('=') + 1) + key_value[0] + ';';
 	}
 
 	private static void CompareFiles(XSSFWorkbook xlsx, int offset, string path, string lang, DefValueArray en) {
@@ -152,8 +152,8 @@ public static class SheetConverter {
 	private static void Append(GrowArray<string> lines, string section, string key, string value, string after) {
 		int pos = 0;
 		FindSection(lines, section, ref pos);
-		// When the section is missing it is appended at the end, leaving pos past the end, so the
-		// first entry for a new section is not written.
+		// A missing section is appended at the end with pos left on its closing brace; a section
+		// line that ends the file leaves pos past the end.
 		if (pos >= lines.Count) {
 			return;
 		}
@@ -180,6 +180,7 @@ public static class SheetConverter {
 		lines.Add(section);
 		lines.Add("{");
 		lines.Add("}");
+		pos = lines.Count - 1;
 	}
 	private static void FindPos(GrowArray<string> lines, string key, string after, ref int pos) {
 		int previous = pos;
@@ -187,8 +188,8 @@ public static class SheetConverter {
 		// after the last one containing the preceding key's name followed by '=', or the section
 		// start, and the new line is inserted there.
 		while (lines[pos] != "}") {
-			if (lines[pos].Contains(after + '=')) {
-				previous = pos;
+			if (after != null && lines[pos].Contains(after + '=')) {
+				previous = pos + 1;
 			} else if (lines[pos].Contains(key + '=')) {
 				return;
 			}

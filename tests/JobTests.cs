@@ -145,10 +145,10 @@ public class JobTests : IDisposable {
 
 	[Fact]
 	public void XlsxWritesLanguageFilesLaidOutLikeEnglish() {
-		Write("lang/en", "Main\n{\n  Ok=OK;\n  Quit=Quit game;\n}\n\nOther\n{\n  Back=Go back;\n}\n");
+		Write("lang/en", "Main\n{\n  Ok=OK;\n  Quit=Quit game;\n}\n\nOther\n{\n  Back=Back;\n}\n");
 		WriteWorkbook("lang/en.xlsx",
 			("Main", new[] { new[] { "Ok", "OK", "Gut", "Bien" }, new[] { "Quit", "Quit game", "Spiel beenden", "Quit game" } }),
-			("Other", new[] { new[] { "Back", "Go back", "Go back", "Retour" } }));
+			("Other", new[] { new[] { "Back", "Back", "Back", "Retour" } }));
 
 		Run("xlsx", "lang/en.xlsx", "de", "fr");
 
@@ -158,13 +158,17 @@ public class JobTests : IDisposable {
 
 	[Fact]
 	public void AppendMergesTranslationsIntoTheLanguageFile() {
-		Write("lang/en", "Main\n{\n  Ok=OK;\n  Quit=Quit game;\n}\n");
-		Write("lang/de", "Main\n{\n  Ok=Gut;\n  Quit=Beenden;\n}\n");
-		WriteWorkbook("lang/en.xlsx", ("Main", new[] { new[] { "Ok", "OK", "Okay" }, new[] { "Quit", "Quit game", "Spiel beenden" } }));
+		Write("lang/en", "Main\n{\n  Cancel=Cancel;\n  Ok=OK;\n  Save=Save;\n  Copy=Copy;\n  Load=Load;\n}\n\nOther\n{\n  Quit=Quit;\n  Back=Back;\n}\n");
+		Write("lang/de", "Main\n{\n  Ok=Gut;\n  Load=Laden;\n}\n");
+		string[] header = { "Key", "English", "Deutsch" };
+		WriteWorkbook("lang/en.xlsx",
+			("Main", new[] { header, new[] { "Cancel", "Cancel", "Abbrechen" }, new[] { "Ok", "OK", "Okay" }, new[] { "Save", "Save", "Speichern" }, new[] { "Copy", "Copy", "Kopieren" } }),
+			("Other", new[] { header, new[] { "Quit", "Quit", "Beenden" }, new[] { "Back", "Back", "Zurück" } }));
 
 		Run("append", "lang/en.xlsx", "de");
 
-		Assert.Equal(new[] { "Main", "{", "  Ok=Gut;", "  Quit=Spiel beenden;", "}" }, File.ReadAllLines("lang/de"));
+		Assert.Equal(new[] { "Main", "{", "  Cancel=Abbrechen;", "  Ok=Okay;", "  Save=Speichern;", "  Copy=Kopieren;", "  Load=Laden;", "}",
+			"", "Other", "{", "  Quit=Beenden;", "  Back=Zurück;", "}" }, File.ReadAllLines("lang/de"));
 	}
 
 	[Fact]
