@@ -19,7 +19,7 @@ public class BuildControl {
 	private DefinitionRule[] definitions;
 
 	public BuildControl(string definition, string path) {
-		this.path = path;
+		this.path = Path.TrimEndingDirectorySeparator(path) + Path.DirectorySeparatorChar;
 		DefValueArray definition_array = DefValueParser.Get(definition, true, null, null);
 		// Every other path is built by concatenation onto this, so it must end in a separator; the
 		// same prefix is swapped for the output path when copying.

@@ -33,11 +33,13 @@ internal struct DefinitionRule {
 			SaveDefinition(definition, path);
 			return;
 		}
-		// Only the listed children are kept, in list order; a name that matches nothing adds null
-		// to the children list.
+		// Only the listed children are kept, in list order; a name that matches nothing is left out.
 		DefValueArray modified = new DefValueArray(definition.File, definition.Line, definition.Name);
 		for (int i = 0; i < children.Length; i++) {
-			modified.Children.Add(GetChild(definition, children[i]));
+			DefValueArray child = GetChild(definition, children[i]);
+			if (child != null) {
+				modified.Children.Add(child);
+			}
 		}
 		GetFiles(modified, control);
 		SaveDefinition(modified, path);

@@ -29,14 +29,14 @@ public static class SheetConverter {
 	/// </summary>
 	public static void ConertFromXLSX(string[] args, string result) {
 		XSSFWorkbook xlsx = new XSSFWorkbook(args[1]);
-		string path = Path.GetDirectoryName(args[1]) + Path.DirectorySeparatorChar;
+		string path = Path.GetDirectoryName(Path.GetFullPath(args[1])) + Path.DirectorySeparatorChar;
 		for (int i = 2; i < args.Length; i++) {
 			CreateFile(xlsx, i, path, args[i]);
 		}
 	}
 	public static void AppendFromXLSX(string[] args) {
 		XSSFWorkbook xlsx = new XSSFWorkbook(args[1]);
-		string path = Path.GetDirectoryName(args[1]) + Path.DirectorySeparatorChar;
+		string path = Path.GetDirectoryName(Path.GetFullPath(args[1])) + Path.DirectorySeparatorChar;
 		// The en file in the sheet's folder gives the key order used to place appended lines.
 		DefValueArray en = DefValueParser.Get(path + "en", true, null, null);
 		for (int i = 2; i < args.Length; i++) {
@@ -121,8 +121,8 @@ public static class SheetConverter {
 		for (int i = 0; i < xlsx.Count; i++) {
 			ISheet sheet = xlsx.GetSheetAt(i);
 			DefValueArray en_sheet = en.GetChild(sheet.SheetName);
-			// Starts at row 1, so the first row is treated as a header and not merged.
-			int index = 1;
+			// Starts at row 0, as ConertToXLSX writes the sheets and CreateFile reads them.
+			int index = 0;
 			IRow row = sheet.GetRow(index++);
 			while (row != null) {
 				ICell key = row.GetCell(0);
@@ -139,9 +139,13 @@ public static class SheetConverter {
 		File.WriteAllLines(path + lang, result.ToArray());
 	}
 	/// <summary>
-	/// Returns the key preceding this one in the en section, or null when it is first or absent.
+	/// Returns the key preceding this one in the en section, or null when it is first or absent, or
+	/// the en file has no such section.
 	/// </summary>
 	private static string GetPreKey(DefValueArray definition, string key) {
+		if (definition == null) {
+			return null;
+		}
 		for (int i = 1; i < definition.Values.Count; i++) {
 			if(definition.Values[i].name == key) {
 				return definition.Values[i - 1].name;

@@ -62,7 +62,7 @@ public class JobTests : IDisposable {
 		Write("assets/sub/b.png");
 		Write("assets/c.jpg");
 
-		string output = Run("build.define", "out/");
+		string output = Run("build.define", "out");
 
 		Assert.Equal(new[] { "assets/a.png", "assets/sub/b.png" }, Files("out"));
 		Assert.Contains("Copied: " + Path.GetFullPath("assets/a.png"), output);
@@ -106,7 +106,7 @@ public class JobTests : IDisposable {
 
 	[Fact]
 	public void BuildKeepsListedChildrenAndConstantsAndBringsStsiCompanions() {
-		Write("build.define", "src=defs/;\nfiles_src=files/;\nconstants=DEMO;\nExtensions { .png; .stsi; .rsd; .rsw; }\nDefinitions { sub/vehicles.def { Car; Bus; } }\n");
+		Write("build.define", "src=defs/;\nfiles_src=files/;\nconstants=DEMO;\nExtensions { .png; .stsi; .rsd; .rsw; }\nDefinitions { sub/vehicles.def { Car; Bus; Plane; } }\n");
 		Write("defs/sub/vehicles.def", "Car\n{\n  icon=car.png;\n#if DEMO\n  icon_off=demo.png;\n#endif\n#if FULL\n  filename=full.png;\n#endif\n}\nDefinition { name=Bus; stsi=bus.stsi; }\nTruck { icon=truck.png; }\n");
 		foreach (string file in new[] { "car.png", "truck.png", "demo.png", "full.png", "bus.stsi", "bus.png", "bus.rsd", "bus.rsw", "bus.rsu" })
 			Write("files/" + file);
@@ -145,25 +145,24 @@ public class JobTests : IDisposable {
 
 	[Fact]
 	public void XlsxWritesLanguageFilesLaidOutLikeEnglish() {
-		Write("lang/en", "Main\n{\n  Ok=OK;\n  Quit=Quit game;\n}\n\nOther\n{\n  Back=Back;\n}\n");
-		WriteWorkbook("lang/en.xlsx",
+		Write("en", "Main\n{\n  Ok=OK;\n  Quit=Quit game;\n}\n\nOther\n{\n  Back=Back;\n}\n");
+		WriteWorkbook("en.xlsx",
 			("Main", new[] { new[] { "Ok", "OK", "Gut", "Bien" }, new[] { "Quit", "Quit game", "Spiel beenden", "Quit game" } }),
 			("Other", new[] { new[] { "Back", "Back", "Back", "Retour" } }));
 
-		Run("xlsx", "lang/en.xlsx", "de", "fr");
+		Run("xlsx", "en.xlsx", "de", "fr");
 
-		Assert.Equal(new[] { "Main", "{", "  Ok=Gut;", "  Quit=Spiel beenden;", "}", "", "Other", "{", "}" }, File.ReadAllLines("lang/de"));
-		Assert.Equal(new[] { "Main", "{", "  Ok=Bien;", "}", "", "Other", "{", "  Back=Retour;", "}" }, File.ReadAllLines("lang/fr"));
+		Assert.Equal(new[] { "Main", "{", "  Ok=Gut;", "  Quit=Spiel beenden;", "}", "", "Other", "{", "}" }, File.ReadAllLines("de"));
+		Assert.Equal(new[] { "Main", "{", "  Ok=Bien;", "}", "", "Other", "{", "  Back=Retour;", "}" }, File.ReadAllLines("fr"));
 	}
 
 	[Fact]
 	public void AppendMergesTranslationsIntoTheLanguageFile() {
 		Write("lang/en", "Main\n{\n  Cancel=Cancel;\n  Ok=OK;\n  Save=Save;\n  Copy=Copy;\n  Load=Load;\n}\n\nOther\n{\n  Quit=Quit;\n  Back=Back;\n}\n");
 		Write("lang/de", "Main\n{\n  Ok=Gut;\n  Load=Laden;\n}\n");
-		string[] header = { "Key", "English", "Deutsch" };
 		WriteWorkbook("lang/en.xlsx",
-			("Main", new[] { header, new[] { "Cancel", "Cancel", "Abbrechen" }, new[] { "Ok", "OK", "Okay" }, new[] { "Save", "Save", "Speichern" }, new[] { "Copy", "Copy", "Kopieren" } }),
-			("Other", new[] { header, new[] { "Quit", "Quit", "Beenden" }, new[] { "Back", "Back", "Zurück" } }));
+			("Main", new[] { new[] { "Cancel", "Cancel", "Abbrechen" }, new[] { "Ok", "OK", "Okay" }, new[] { "Save", "Save", "Speichern" }, new[] { "Copy", "Copy", "Kopieren" } }),
+			("Other", new[] { new[] { "Quit", "Quit", "Beenden" }, new[] { "Back", "Back", "Zurück" } }));
 
 		Run("append", "lang/en.xlsx", "de");
 
