@@ -13,12 +13,12 @@ internal class Program {
 				// column 2, 3 and so on in order.
 				if (args[1].EndsWith(".xlsx")) {
 					string result = args[1].Replace(".xlsx", ".txt");
-					SheetConverter.ConertFromXLSX(args, result);
+					SheetConverter.ConvertFromXLSX(args, result);
 					Console.WriteLine($"Converted {args[1]} to {result}.");
 					return;
 				}
 				string original = args[1].Replace(".txt", "") + ".xlsx";
-				SheetConverter.ConertToXLSX(args[1], original);
+				SheetConverter.ConvertToXLSX(args[1], original);
 				Console.WriteLine($"Converted {args[1]} to {original}.");
 				return;
 			}

@@ -5,7 +5,7 @@ using NPOI.XSSF.UserModel;
 using NPOI.SS.UserModel;
 
 public static class SheetConverter {
-	public static void ConertToXLSX(string file, string result) {
+	public static void ConvertToXLSX(string file, string result) {
 		DefValueArray definition = DefValueParser.Get(file, true, null, null);
 		XSSFWorkbook workbook = new XSSFWorkbook();
 		for (int i = 0; i < definition.Children.Count; i++) {
@@ -27,7 +27,7 @@ public static class SheetConverter {
 	/// Argument i reads sheet column i, so the first language after the xlsx path uses column 2;
 	/// column 1 holds the source text.
 	/// </summary>
-	public static void ConertFromXLSX(string[] args, string result) {
+	public static void ConvertFromXLSX(string[] args, string result) {
 		XSSFWorkbook xlsx = new XSSFWorkbook(args[1]);
 		string path = Path.GetDirectoryName(Path.GetFullPath(args[1])) + Path.DirectorySeparatorChar;
 		for (int i = 2; i < args.Length; i++) {
@@ -121,7 +121,7 @@ public static class SheetConverter {
 		for (int i = 0; i < xlsx.Count; i++) {
 			ISheet sheet = xlsx.GetSheetAt(i);
 			DefValueArray en_sheet = en.GetChild(sheet.SheetName);
-			// Starts at row 0, as ConertToXLSX writes the sheets and CreateFile reads them.
+			// Starts at row 0, as ConvertToXLSX writes the sheets and CreateFile reads them.
 			int index = 0;
 			IRow row = sheet.GetRow(index++);
 			while (row != null) {
