@@ -1,8 +1,9 @@
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
 using STVisual.DefReader;
 using STVisual.Utility;
+
 namespace STBuild;
-using NPOI.XSSF.UserModel;
-using NPOI.SS.UserModel;
 
 public static class SheetConverter {
 	public static void ConvertToXLSX(string file, string result) {
@@ -163,8 +164,8 @@ public static class SheetConverter {
 		}
 		FindPos(lines, key, after, ref pos);
 		string text = $"  {key}={value};";
-		// Any line containing the key text is overwritten, including a closing brace never, but a
-		// longer key containing this one would match.
+		// Any line containing the key text is overwritten, so a longer key containing this one
+		// would match too; a closing brace never does.
 		if (lines[pos].Contains(key)) {
 			lines[pos] = text;
 			return;
