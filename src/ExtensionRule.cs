@@ -7,8 +7,7 @@ namespace STBuild;
 /// extension exists.
 /// </summary>
 internal struct ExtensionRule {
-	private string _extension;
-	public string Extension { readonly get => _extension; private set => _extension = value; }
+	public string Extension { get; private set; }
 	private string[] exceptions;
 
 	public ExtensionRule(DefValueArray definition) {
