@@ -6,7 +6,7 @@ internal class Program {
 	/// differences, "append xlsx langs" merges translations; anything else is a build of
 	/// build.define into an output directory.
 	/// </summary>
-	static void Main(params string[] args) {
+	static void Main(string[] args) {
 		if (args.Length >= 2) {
 			if (args[0] == "xlsx" && File.Exists(args[1])) {
 				// For xlsx to text, each further argument names a language file, taken from sheet
@@ -17,9 +17,9 @@ internal class Program {
 					Console.WriteLine($"Converted {args[1]} to {result}.");
 					return;
 				}
-				string original = args[1].Replace(".txt", "") + ".xlsx";
-				SheetConverter.ConvertToXLSX(args[1], original);
-				Console.WriteLine($"Converted {args[1]} to {original}.");
+				string workbook = args[1].Replace(".txt", "") + ".xlsx";
+				SheetConverter.ConvertToXLSX(args[1], workbook);
+				Console.WriteLine($"Converted {args[1]} to {workbook}.");
 				return;
 			}
 			if (args[0] == "compare" && args.Length == 4) {
