@@ -33,8 +33,7 @@ public class BuildControl {
 		ReadDefinitions(definition_array.GetChild("Definitions"));
 	}
 	public static void Run(string definition, string path) {
-		BuildControl build = new BuildControl(definition, path);
-		build.Run();
+		new BuildControl(definition, path).Run();
 	}
 
 	public void Run() {
